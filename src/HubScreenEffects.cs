@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Steamworks;
 using UnityEngine;
+using AssemblyCSharp;
 using Assets.Pixelation.Scripts;
 using UnityEngine.UI;
 using DG.Tweening;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using AssemblyCSharp;
 using UnityEngine.SceneManagement;
 using Steamworks;
 
