@@ -96,7 +96,7 @@ namespace UnityEngine
 
         internal Material(Material source)
         {
-            name = source.name;
+            name = source.name + " (Instance)";
             color = source.color;
             foreach (var entry in source.vectors) vectors[entry.Key] = entry.Value;
         }

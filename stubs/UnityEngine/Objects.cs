@@ -115,11 +115,18 @@ namespace UnityEngine
 
         public T GetComponent<T>()
         {
+            T[] found = GetComponents<T>();
+            return found.Length > 0 ? found[0] : default;
+        }
+
+        public T[] GetComponents<T>()
+        {
+            var found = new List<T>();
             foreach (Component c in components)
             {
-                if (c is T t && !c.destroyed) return t;
+                if (c is T t && !c.destroyed) found.Add(t);
             }
-            return default;
+            return found.ToArray();
         }
 
         public T GetComponentInChildren<T>()

@@ -19,6 +19,7 @@ namespace UnityEngine.SceneManagement
     {
         internal SceneData data;
         public string name => data?.name;
+        public GameObject[] GetRootGameObjects() => data == null ? new GameObject[0] : data.roots.ToArray();
     }
 
     public static class SceneManager
