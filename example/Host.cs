@@ -140,7 +140,7 @@ public static class Host
         string F(float f) => f.ToString("0.##", CultureInfo.InvariantCulture);
         string V(Vector3 v) => "(" + F(v.x) + ", " + F(v.y) + ", " + F(v.z) + ")";
         text.Append(new string(' ', depth * 2)).Append(go.name).Append(" at ").Append(V(go.transform.position));
-        if (Camera.main != null)
+        if (Camera.main != null && (go.GetComponent<Collider>() != null || go.GetComponent<Renderer>() != null))
         {
             Vector3 s = Camera.main.WorldToScreenPoint(go.transform.position);
             if (s.z > 0) text.Append(" screen (" + F(s.x) + ", " + F(s.y) + ")");
@@ -163,6 +163,9 @@ public static class Host
                     break;
                 case TextMeshProUGUI tmp:
                     text.Append(" text \"" + tmp.text.Replace("\n", "\\n") + "\" size " + F(tmp.fontSize));
+                    break;
+                case RectTransform rect:
+                    text.Append(" anchored " + V(rect.anchoredPosition));
                     break;
                 case Slider slider:
                     text.Append(" value " + F(slider.value));
