@@ -20,10 +20,12 @@ public class Glyphinator : MonoBehaviour
     }
 
     /// <summary>
-    /// Grows the glyph from nothing to its size, then clears glyphToSpawn.
+    /// Hides the board (the console that opens next brings it back), grows the glyph from nothing
+    /// to its size, then clears glyphToSpawn.
     /// </summary>
     public IEnumerator SpawnGlyph()
     {
+        HubScreenEffects.ResetLevelSelect();
         Vector3 scale = glyphToSpawn.transform.localScale;
         glyphToSpawn.transform.localScale = Vector3.zero;
         glyphToSpawn.SetActive(true);

@@ -17,11 +17,11 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool isPlaying { get; private set; }
-        public AudioClip lastOneShot { get; private set; }
+        public AudioClip lastPlayedOneShot { get; private set; }
 
         public void Play() => isPlaying = true;
         public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
-        public void PlayOneShot(AudioClip clip, float volumeScale) => lastOneShot = clip;
+        public void PlayOneShot(AudioClip clip, float volumeScale) => lastPlayedOneShot = clip;
     }
 
     public class AudioListener : Behaviour
