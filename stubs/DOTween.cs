@@ -107,22 +107,23 @@ namespace DG.Tweening
 
     public static class ShortcutExtensions
     {
-        public static Tweener DOFade(this AudioSource target, float endValue, float duration)
+        /// <summary>A float tween: from the value read when it begins to endValue.</summary>
+        static Tweener To(UnityEngine.Object target, float endValue, float duration, Func<float> get, Action<float> set)
         {
             float start = 0;
-            return new Tweener(target, duration, () => start = target.volume, t => target.volume = Mathf.Lerp(start, endValue, t));
+            return new Tweener(target, duration, () => start = get(), t => set(start + (endValue - start) * t));
         }
 
-        public static Tweener DOFade(this Image target, float endValue, float duration)
-        {
-            float start = 0;
-            return new Tweener(target, duration, () => start = target.color.a, t =>
+        public static Tweener DOFade(this AudioSource target, float endValue, float duration) =>
+            To(target, endValue, duration, () => target.volume, v => target.volume = v);
+
+        public static Tweener DOFade(this Image target, float endValue, float duration) =>
+            To(target, endValue, duration, () => target.color.a, v =>
             {
                 Color c = target.color;
-                c.a = start + (endValue - start) * t;
+                c.a = v;
                 target.color = c;
             });
-        }
 
         public static Tweener DOMove(this Transform target, Vector3 endValue, float duration)
         {
@@ -145,16 +146,13 @@ namespace DG.Tweening
             return new Tweener(target, duration, () => start = target.localRotation, t => target.localRotation = Quaternion.Slerp(start, end, t));
         }
 
-        public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration)
-        {
-            float start = 0;
-            return new Tweener(target, duration, () => start = target.localPosition.y, t =>
+        public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration) =>
+            To(target, endValue, duration, () => target.localPosition.y, v =>
             {
                 Vector3 p = target.localPosition;
-                p.y = start + (endValue - start) * t;
+                p.y = v;
                 target.localPosition = p;
             });
-        }
 
         /// <summary>Turns by the given angles in steps, so it adds to whatever else turns the target.</summary>
         public static Tweener DOBlendableLocalRotateBy(this Transform target, Vector3 byValue, float duration)
