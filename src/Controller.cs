@@ -302,8 +302,8 @@ public class Controller : MonoBehaviour {
 
             // Rolling back can't go below the resting pose.
             if (totalAngle < 0f) {
+                angleForFrame -= totalAngle;
                 totalAngle = 0f;
-                angleForFrame = 0f;
             }
 
             int allFinished = 0;

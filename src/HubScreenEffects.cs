@@ -274,7 +274,7 @@ public class HubScreenEffects : MonoBehaviour
             if (toOrFrom)
             {
                 color.a = Mathf.Lerp(backgroundCanvasFadeValue, 0f, i/transitionTime);
-                pixelation.BlockCount = Mathf.Lerp(512f, 368f, i/transitionTime);
+                pixelation.BlockCount = Mathf.Lerp(368f, 512f, i/transitionTime);
                 levelSelect.transform.position = Vector3.Lerp(zoomFinal.transform.position, zoomInitial.transform.position, i/transitionTime);
                 levelSelect.transform.eulerAngles = Vector3.Lerp(zoomFinal.transform.eulerAngles, zoomInitial.transform.eulerAngles, i/transitionTime);
                 levelSelect.transform.localScale = Vector3.Lerp(zoomFinal.transform.localScale, zoomInitial.transform.localScale, i/transitionTime);
@@ -282,7 +282,7 @@ public class HubScreenEffects : MonoBehaviour
             else
             {
                 color.a = Mathf.Lerp(0f, backgroundCanvasFadeValue, i/transitionTime);
-                pixelation.BlockCount = Mathf.Lerp(368f, 512f, i/transitionTime);
+                pixelation.BlockCount = Mathf.Lerp(512f, 368f, i/transitionTime);
                 levelSelect.transform.position = Vector3.Lerp(zoomInitial.transform.position, zoomFinal.transform.position, i/transitionTime);
                 levelSelect.transform.eulerAngles = Vector3.Lerp(zoomInitial.transform.eulerAngles, zoomFinal.transform.eulerAngles, i/transitionTime);
                 levelSelect.transform.localScale = Vector3.Lerp(zoomInitial.transform.localScale, zoomFinal.transform.localScale, i/transitionTime);

@@ -247,8 +247,8 @@ public class LevelManager : MonoBehaviour
 
         // The entry index is the count before adding, so the first solve unlocks entry 0.
         newJournalEntry = StoryConsole.UnlockNewEntry(solvedPuzzles.Count);
-        // Replaying an already solved puzzle before the board is complete adds its name again,
-        // raising the count toward NUM_PUZZLES.
+        // A replayed puzzle never gets here: Controller.ExitLevel reports one already in
+        // solvedPuzzles as not completed.
         solvedPuzzles.Add(currentScene);
         PlayerPrefs.SetString("solvedPuzzles", string.Join(",", solvedPuzzles.ToArray()));
 

@@ -70,12 +70,23 @@ public class FinaleTests : Game
     {
         Start("Intro");
         var pixelation = Find("mainCamera").GetComponent<Pixelation>();
-        Run("click levelSelect", "wait 1");
+        // Zooming in thins the blocks from 512 down to 368 without a jump; zooming out thickens them back.
+        Run("click levelSelect", "wait 0.1");
+        float early = pixelation.BlockCount;
+        Run("wait 0.2");
+        Assert.InRange(pixelation.BlockCount, 368f, early - 1f);
+        Run("wait 1");
         Vector4 count = EffectMaterial(pixelation).GetVector("BlockCount"), size = EffectMaterial(pixelation).GetVector("BlockSize");
         Assert.Equal(368f, count.x);
         Assert.Equal(368f / (1280f / 720f), count.y, 3);
         Assert.Equal(1f / count.x, size.x, 5);
         Assert.Equal(1f / count.y, size.y, 5);
+        Run("click 60 60", "wait 0.1");
+        early = pixelation.BlockCount;
+        Run("wait 0.1");
+        Assert.InRange(pixelation.BlockCount, early + 1f, 512f);
+        Run("wait 1");
+        Assert.Equal(512f, pixelation.BlockCount);
     }
 
     [Fact]

@@ -25,8 +25,9 @@ namespace AssemblyCSharp
             Color.RGBToHSV(originalMaterial.color, out float H, out float S, out float V);
             // Darken the color by a fixed amount.
             float darkenAmount = 0.8f;
-            // Only V changes, so hue and saturation stay. Example: V 1.0 becomes 0.2.
-            lockedMaterial.color = Color.HSVToRGB(H, S, V - darkenAmount);
+            // Only V changes, so hue and saturation stay, and it stops at black. Example: V 1.0
+            // becomes 0.2.
+            lockedMaterial.color = Color.HSVToRGB(H, S, Mathf.Clamp01(V - darkenAmount));
 
             // Change to locked material.
             transform.GetChild(0).GetComponent<Renderer>().sharedMaterial = lockedMaterial;

@@ -14,9 +14,8 @@ namespace Assets.Pixelation.Scripts
         //Called by camera to apply image effect
         void OnRenderImage(RenderTexture source, RenderTexture destination)
         {
-            // The aspect comes from Camera.main, not from the camera this component is attached
-            // to.
-            float aspect = Camera.main.aspect;
+            // The aspect comes from the camera this component is attached to.
+            float aspect = GetComponent<Camera>().aspect;
             
             // Rows are divided by the aspect so the blocks stay square. 128 columns at 16:9 give
             // 72 rows.
