@@ -135,6 +135,10 @@ public static class Host
         return text.ToString();
     }
 
+    /// <summary>The material the effect made for itself, or null before its first frame.</summary>
+    public static Material EffectMaterial(Pixelation pixelation) =>
+        (Material)typeof(Pixelation).BaseType.GetField("m_Material", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(pixelation);
+
     static void Describe(GameObject go, int depth, StringBuilder text)
     {
         string F(float f) => f.ToString("0.##", CultureInfo.InvariantCulture);
@@ -177,7 +181,7 @@ public static class Host
                     text.Append(" trigger " + (animator.lastTrigger ?? "none"));
                     break;
                 case Pixelation pixelation:
-                    var material = (Material)typeof(Pixelation).BaseType.GetField("m_Material", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(pixelation);
+                    Material material = EffectMaterial(pixelation);
                     text.Append(" pixelation " + (pixelation.enabled ? "on" : "off") + " BlockCount " + F(pixelation.BlockCount));
                     if (material) text.Append(" material BlockCount " + material.GetVector("BlockCount") + " BlockSize " + material.GetVector("BlockSize"));
                     break;

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Assets.Pixelation.Scripts;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -62,9 +61,6 @@ public class FinaleTests : Game
         Assert.NotNull(Find("OLC-Logic"));
     }
 
-    static Material EffectMaterial(Pixelation pixelation) =>
-        (Material)typeof(Pixelation).BaseType.GetField("m_Material", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(pixelation);
-
     [Fact]
     public void PixelationSetsBlockCountAndSizeEachFrameFromTheCameraAspect()
     {
@@ -76,7 +72,7 @@ public class FinaleTests : Game
         Run("wait 0.2");
         Assert.InRange(pixelation.BlockCount, 368f, early - 1f);
         Run("wait 1");
-        Vector4 count = EffectMaterial(pixelation).GetVector("BlockCount"), size = EffectMaterial(pixelation).GetVector("BlockSize");
+        Vector4 count = Host.EffectMaterial(pixelation).GetVector("BlockCount"), size = Host.EffectMaterial(pixelation).GetVector("BlockSize");
         Assert.Equal(368f, count.x);
         Assert.Equal(368f / (1280f / 720f), count.y, 3);
         Assert.Equal(1f / count.x, size.x, 5);
@@ -98,7 +94,7 @@ public class FinaleTests : Game
             Start("Intro");
             var pixelation = Find("mainCamera").GetComponent<Pixelation>();
             Assert.False(pixelation.enabled);
-            Assert.Null(EffectMaterial(pixelation));
+            Assert.Null(Host.EffectMaterial(pixelation));
         }
         finally
         {

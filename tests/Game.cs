@@ -28,6 +28,8 @@ public abstract class Game : IDisposable
 
     protected static GameObject Find(string name) => GameObject.Find(name);
 
+    protected static AssemblyCSharp.LevelSelectHex.LevelStatus Status(string level) => Find(level).GetComponent<AssemblyCSharp.LevelSelectHex>().levelStatus;
+
     protected string Prefs => File.Exists(prefs) ? File.ReadAllText(prefs) : "";
 
     public void Dispose()

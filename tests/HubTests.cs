@@ -8,7 +8,6 @@ using S = AssemblyCSharp.LevelSelectHex.LevelStatus;
 
 public class HubTests : Game
 {
-    static S Status(string level) => Find(level).GetComponent<LevelSelectHex>().levelStatus;
     static string Text(string name) => Find(name).GetComponent<TMPro.TextMeshProUGUI>().text;
     static string Title => Text("journalEntryTitle");
     const string SolveWall = "click hex_0_1,wait 0.5,click hex_1_1,wait 0.5,click hex_1_0,wait 12";
@@ -144,8 +143,7 @@ public class HubTests : Game
         Run("press journalEntrySettingsButton", "press exitButton");
         Assert.True(Engine.QuitRequested);
         AudioListener.volume = 1f;
-        Host.Start(false);
-        Host.Wait(1.5f);
+        Start();
         Assert.Equal(0.5f, AudioListener.volume);
         Run("click consoleImage", "wait 1", "press Beginnings");
         Assert.Equal(20f, FontSize());

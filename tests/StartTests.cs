@@ -13,7 +13,6 @@ public class StartTests : Game
 
         Assert.Contains("solvedPuzzles=Intro\n", Prefs);
         Assert.Null(Find("hex_0_0"));
-        LevelSelectHex.LevelStatus Status(string level) => Find(level).GetComponent<LevelSelectHex>().levelStatus;
         Assert.Equal(LevelSelectHex.LevelStatus.COMPLETED, Status("Intro"));
         Assert.Equal(LevelSelectHex.LevelStatus.UNLOCKED, Status("Wall1"));
         Assert.Equal(LevelSelectHex.LevelStatus.UNLOCKED, Status("Shooter1"));

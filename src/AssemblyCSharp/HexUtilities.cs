@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -22,14 +23,8 @@ namespace AssemblyCSharp
         /// <summary>
         /// A positive angle about rotationAxes[i] rolls the piece toward movementDeltas[i].
         /// </summary>
-        public static readonly Vector3[] rotationAxes = new Vector3[] {
-            Vector3.Cross(Vector3.up, movementDeltas[0]).normalized,
-            Vector3.Cross(Vector3.up, movementDeltas[1]).normalized,
-            Vector3.Cross(Vector3.up, movementDeltas[2]).normalized,
-            Vector3.Cross(Vector3.up, movementDeltas[3]).normalized,
-            Vector3.Cross(Vector3.up, movementDeltas[4]).normalized,
-            Vector3.Cross(Vector3.up, movementDeltas[5]).normalized,
-        };
+        public static readonly Vector3[] rotationAxes =
+            movementDeltas.Select(delta => Vector3.Cross(Vector3.up, delta).normalized).ToArray();
 
         /// <summary>
         /// Seconds one flip takes.
