@@ -27,8 +27,7 @@ public class Controller : MonoBehaviour {
     const float MOUSE_CLICK_SPEED = 0.2f;
     const float ERROR_EFFECT_SPEED = 0.15f;
     /// <summary>
-    /// A drag has to travel this many pixels before a blocked direction shows the error effect. The
-    /// same value is also used as the error angle for direction 2.
+    /// A drag has to travel this many pixels before a blocked direction shows the error effect.
     /// </summary>
     const float ERROR_TRIGGER_MOUSE_SENSITIVITY = 150f;
     const float FADE_SPEED = 1f;
@@ -314,7 +313,7 @@ public class Controller : MonoBehaviour {
                 Vector3 offset = p.resetTilePosition + (HexUtilities.movementDeltas[direction] / 2f);
                 p.transform.RotateAround(offset, HexUtilities.rotationAxes[direction], angleForFrame);
 
-                //if player has roated past players flipping point then finalize movement
+                //if player has rotated past players flipping point then finalize movement
                 if (totalAngle > FLIPPING_POINT) {
                     StartCoroutine(p.FlipPlayer(180f - totalAngle, direction, offset, new Player.DoAfterFlip(() => {
                         // AfterFlipComplete runs once, when the last player's flip callback
@@ -342,7 +341,7 @@ public class Controller : MonoBehaviour {
                             break;
 
                         case 2:
-                            angle = ERROR_TRIGGER_MOUSE_SENSITIVITY;
+                            angle = 150f;
                             break;
 
                         case 3:
