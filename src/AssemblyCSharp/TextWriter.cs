@@ -1,5 +1,4 @@
 using System.Collections;
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace AssemblyCSharp
@@ -20,12 +19,12 @@ namespace AssemblyCSharp
         private const float FADE_SPEED = 0.01f;
 
         public static IEnumerator WriteTextLetterByLetter(TMPro.TextMeshProUGUI target, string content, float textSpeed, float delay, OnComplete onComplete)
-            {
+        {
             isActive = true;
             // A delay of zero or less starts the effect at once.
-            if (delay is float && (float)delay > 0)
+            if (delay > 0)
             {
-                yield return new WaitForSeconds((float)delay);
+                yield return new WaitForSeconds(delay);
             }
             for (int index = 0; index < content.Length;)
             {
@@ -51,15 +50,15 @@ namespace AssemblyCSharp
         public static IEnumerator FadeTextIn(TMPro.TextMeshProUGUI target, string content, float delay, OnComplete onComplete)
         {
             isActive = true;
-            if (delay is float && (float)delay > 0)
+            if (delay > 0)
             {
-                yield return new WaitForSeconds((float)delay);
+                yield return new WaitForSeconds(delay);
             }
             // Alpha rises by 0.01 with a 0.01 s wait at each step, about 100 steps, so the fade
             // takes at least one second.
             for (float alpha = 0; alpha <= 1;)
             {
-                target.text = "<color=#" + UnityEngine.ColorUtility.ToHtmlStringRGBA(new Color(1, 1, 1, alpha)) + ">" + content + "</color>";
+                target.text = "<color=#" + ColorUtility.ToHtmlStringRGBA(new Color(1, 1, 1, alpha)) + ">" + content + "</color>";
                 yield return new WaitForSeconds(FADE_SPEED);
                 alpha += FADE_SPEED;
             }
@@ -67,6 +66,6 @@ namespace AssemblyCSharp
             target.text = content;
             isActive = false;
             onComplete();
-            }
+        }
     }
 }
