@@ -61,11 +61,11 @@ namespace AssemblyCSharp
                     multiplier.GetComponentInChildren<Multiplier>().activationParticles.Play();
                     if (!Physics.Raycast(multiplier.transform.position + Vector3.up, Vector3.down, out _, Mathf.Infinity, LayerMask.GetMask("player")))
                     {
-                        GameObject multiplayedPlayer = multiplier.transform.GetChild(0).gameObject;
-                        multiplayedPlayer.SetActive(true);
+                        GameObject multipliedPlayer = multiplier.transform.GetChild(0).gameObject;
+                        multipliedPlayer.SetActive(true);
                         // This appends to the list passed in, so callers iterating that list must
                         // not be inside a foreach over it.
-                        players.Add(multiplayedPlayer.GetComponent<Player>());
+                        players.Add(multipliedPlayer.GetComponent<Player>());
                     }
                 }
             }
@@ -103,12 +103,12 @@ namespace AssemblyCSharp
         {
             // Relies on a scene object named "specialHexes"; audioSource ends up as the last
             // multiplier's AudioSource found.
-            foreach (var hex in GameObject.Find("specialHexes").transform)
+            foreach (Transform hex in GameObject.Find("specialHexes").transform)
             {
-                if (((Transform)hex).name.Contains("multiplier"))
+                if (hex.name.Contains("multiplier"))
                 {
-                    instance.multipliers.Add(((Transform)hex).gameObject);
-                    instance.audioSource = ((Transform)hex).gameObject.GetComponentInChildren<AudioSource>();
+                    instance.multipliers.Add(hex.gameObject);
+                    instance.audioSource = hex.gameObject.GetComponentInChildren<AudioSource>();
                 }
             }
         }
