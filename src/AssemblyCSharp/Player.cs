@@ -169,7 +169,7 @@ namespace AssemblyCSharp
 
             for (int directionIndex = 0; directionIndex < validDirections.Length; directionIndex++)
             {
-                validDirections[directionIndex] &= CheckForWall(resetTilePosition, HexUtilities.movementDeltas[directionIndex]);
+                validDirections[directionIndex] &= IsFreeOfWalls(resetTilePosition, HexUtilities.movementDeltas[directionIndex]);
                 validDirections[directionIndex] &= IsTileAtLocation(resetTilePosition + HexUtilities.movementDeltas[directionIndex]);
                 validDirections[directionIndex] &= !Shooter.IsShooterWithNoCatchersAtLocation(resetTilePosition + HexUtilities.movementDeltas[directionIndex]);
                 validDirections[directionIndex] &= !IsPlayerAtLocation(resetTilePosition + HexUtilities.movementDeltas[directionIndex]);
@@ -177,9 +177,9 @@ namespace AssemblyCSharp
             return validDirections;
         }
 
-        private static bool CheckForWall(Vector3 position, Vector3 direction)
+        private static bool IsFreeOfWalls(Vector3 position, Vector3 direction)
         {
-            // True means no wall within one hex step, sqrt(3), so the name reads inverted.
+            // True means no wall within one hex step, sqrt(3).
             return !Physics.Raycast(position, direction, Mathf.Sqrt(3), LayerMask.GetMask("wall"));
         }
 
