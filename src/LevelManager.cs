@@ -85,12 +85,12 @@ public class LevelManager : MonoBehaviour
         
         // Progress is stored as comma-separated level names in solve order; the index of each name
         // is also its journal entry number.
-        string unlockedScenes = PlayerPrefs.GetString("solvedPuzzles");
+        string solvedPuzzlesStr = PlayerPrefs.GetString("solvedPuzzles");
         solvedPuzzles = new List<string>();
          // On start, fetch the previous state from PlayerPrefs
-        if (unlockedScenes.Length > 0)
+        if (solvedPuzzlesStr.Length > 0)
         {
-            solvedPuzzles.AddRange(unlockedScenes.Split(','));
+            solvedPuzzles.AddRange(solvedPuzzlesStr.Split(','));
 
             for (int i = 0; i < solvedPuzzles.Count; i++)
             {
@@ -119,16 +119,16 @@ public class LevelManager : MonoBehaviour
                     // Display any newly Obtained puzzles
                     if (puzzlePrerequisites.ContainsKey(levelName))
                     {
-                        foreach (var item in puzzlePrerequisites[levelName])
+                        foreach (var nextLevelName in puzzlePrerequisites[levelName])
                         {   
-                            var obj = GameObject.Find(item).GetComponent<LevelSelectHex>();
+                            var nextLevelHex = GameObject.Find(nextLevelName).GetComponent<LevelSelectHex>();
 
                             // Neighbours already marked COMPLETED by an earlier entry keep that
                             // status; a neighbour completed later in the list gets overwritten by
                             // its own entry.
-                            if (obj.levelStatus != LevelSelectHex.LevelStatus.COMPLETED)
+                            if (nextLevelHex.levelStatus != LevelSelectHex.LevelStatus.COMPLETED)
                             {
-                                obj.UpdateLevelHex(LevelSelectHex.LevelStatus.UNLOCKED); 
+                                nextLevelHex.UpdateLevelHex(LevelSelectHex.LevelStatus.UNLOCKED); 
                             }                                                         
                         }  
                     }                 
