@@ -397,8 +397,8 @@ namespace AssemblyCSharp
             // Vector2.up scrolls the entry back to its top.
             journalEntryScroll.GetComponent<ScrollRect>().normalizedPosition = Vector2.up;
 
-            // Turn on cannon button for page 37.
-            if (journalEntry.pageNumber == 37)
+            // Turn on cannon button for the last puzzle's page, 37.
+            if (journalEntry.pageNumber == LevelManager.NUM_PUZZLES)
             {
                 cannonSurpriseButton.SetActive(true);
             }
