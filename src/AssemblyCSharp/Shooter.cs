@@ -97,8 +97,7 @@ namespace AssemblyCSharp
                 float aDistance = (shooterPosition - a.transform.position).magnitude;
                 float bDistance = (shooterPosition - b.transform.position).magnitude;
 
-                float result = aDistance - bDistance;
-                return result > 0 ? 1 : -1;
+                return aDistance - bDistance > 0 ? 1 : -1;
             }
         }
 
